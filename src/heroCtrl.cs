@@ -313,8 +313,8 @@ public class heroCtrl : MonoBehaviour {
 		Vector3 tilePos = new Vector3(posVec.x/4f, posVec.y/-4f, 0);
 		// to block
 		SlideBlocks sb = blockMgr.GetComponent<SlideBlocks>();
-		// valid?
-		if(tilePos.x>0 && tilePos.x<6 && tilePos.y>0 && tilePos.y<6)
+		// valid? Not while a swap moves the tiles: blocks holds the old layout until it ends.
+		if(sb.moveQueueSize == 0 && tilePos.x>0 && tilePos.x<6 && tilePos.y>0 && tilePos.y<6)
 		{
 			Debug.Log("pos: " + heroPos.ToString());
 			Debug.Log("posVec :" + posVec.ToString());
