@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class Host
 {
-    public GameObject prototype, resetPoint;
+    public GameObject prototype;
     public SlideBlocks board;
     public heroCtrl hero;
     public enemyCtrl enemy;
@@ -70,8 +70,7 @@ public class Host
         enemy.dieEff = Place("dieEffect", enemyObject, 0f, 0f);
         enemy.dieEff.SetActive(false);
 
-        resetPoint = Place("resetPnt", prototype, 10f, -30f);
-        BoxCollider2D fall = resetPoint.AddComponent<BoxCollider2D>();
+        BoxCollider2D fall = Place("resetPnt", prototype, 10f, -30f).AddComponent<BoxCollider2D>();
         fall.size = new Vector2(200f, 2f);
         fall.isTrigger = true;
 
