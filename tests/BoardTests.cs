@@ -7,6 +7,16 @@ using Xunit;
 
 public class BoardTests
 {
+    // A scene in which the cursor tile has just swapped with its right-hand neighbour.
+    static Host Swapped()
+    {
+        var host = new Host(1);
+        host.Run("-", 1);
+        host.Run("RightArrow", 1);
+        host.Run("-", 10);
+        return host;
+    }
+
     [Fact]
     public void FirstFrameBuildsSixBySixTilesWithTerrainAndHiddenPickups()
     {
@@ -83,10 +93,7 @@ public class BoardTests
     [Fact]
     public void EnteringCooldownClearsRunsOfThreeButNotPairsOrClearedTiles()
     {
-        var host = new Host(1);
-        host.Run("-", 1);
-        host.Run("RightArrow", 1);
-        host.Run("-", 10);
+        Host host = Swapped();
         TileType At(int x, int y) => host.board.blocks[y * 6 + x].GetComponent<TileType>();
         for (int y = 0; y < 6; y++)
             for (int x = 0; x < 6; x++)
@@ -111,10 +118,7 @@ public class BoardTests
     [Fact]
     public void ResetTilesRebuildsTheBoardAndPutsTheCursorBack()
     {
-        var host = new Host(1);
-        host.Run("-", 1);
-        host.Run("RightArrow", 1);
-        host.Run("-", 10);
+        Host host = Swapped();
         GameObject[] old = host.board.blocks;
         host.board.SendMessage("resetTiles");
         host.Run("-", 1);

@@ -67,15 +67,17 @@ namespace UnityEngine
                 return;
             int n = 2 * samples.Length, length = clip.data.Length;
             long position = (long)((Time.time - playedFrom) * clip.frequency);
+            var windowed = new double[n];
+            for (int j = 0; j < n; j++)
+                windowed[j] = clip.data[((position - n + j) % length + length) % length]
+                    * (0.42 - 0.5 * System.Math.Cos(2 * System.Math.PI * j / (n - 1)) + 0.08 * System.Math.Cos(4 * System.Math.PI * j / (n - 1)));
             for (int k = 0; k < samples.Length; k++)
             {
                 double re = 0, im = 0;
                 for (int j = 0; j < n; j++)
                 {
-                    double blackman = 0.42 - 0.5 * System.Math.Cos(2 * System.Math.PI * j / (n - 1)) + 0.08 * System.Math.Cos(4 * System.Math.PI * j / (n - 1));
-                    double x = clip.data[((position - n + j) % length + length) % length] * blackman;
-                    re += x * System.Math.Cos(2 * System.Math.PI * k * j / n);
-                    im -= x * System.Math.Sin(2 * System.Math.PI * k * j / n);
+                    re += windowed[j] * System.Math.Cos(2 * System.Math.PI * k * j / n);
+                    im -= windowed[j] * System.Math.Sin(2 * System.Math.PI * k * j / n);
                 }
                 samples[k] = (float)(System.Math.Sqrt(re * re + im * im) / n);
             }
