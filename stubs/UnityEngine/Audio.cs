@@ -16,14 +16,14 @@ namespace UnityEngine
 
     public static class Microphone
     {
-        static string File => System.Environment.GetEnvironmentVariable("MICROPHONE_WAV");
+        static string Setting => System.Environment.GetEnvironmentVariable("MICROPHONE_WAV");
 
-        public static string[] devices => string.IsNullOrEmpty(File) ? new string[0] : new[] { File };
+        public static string[] devices => string.IsNullOrEmpty(Setting) ? new string[0] : new[] { Setting };
 
         // A clip of lengthSec x frequency samples of the device's first channel, repeated.
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
-            byte[] wav = System.IO.File.ReadAllBytes(deviceName);
+            byte[] wav = File.ReadAllBytes(deviceName);
             int channels = 1;
             for (int at = 12; at + 8 <= wav.Length; at += 8 + System.BitConverter.ToInt32(wav, at + 4) + 1 & ~1)
             {

@@ -41,7 +41,7 @@ namespace UnityEngine
     {
         internal static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 
-        static List<Collider2D> Colliders() => Engine.Active().Select(g => g.GetComponent<Collider2D>()).Where(c => c != null).ToList();
+        static List<Collider2D> Colliders(List<GameObject> active) => active.Select(g => g.GetComponent<Collider2D>()).Where(c => c != null).ToList();
 
         static bool Overlap(Bounds a, Bounds b) => a.min.x < b.max.x && b.min.x < a.max.x && a.min.y < b.max.y && b.min.y < a.max.y;
 
@@ -50,7 +50,7 @@ namespace UnityEngine
         {
             var hit = new RaycastHit2D();
             float nearest = float.MaxValue;
-            foreach (Collider2D c in Colliders())
+            foreach (Collider2D c in Colliders(Engine.Active()))
             {
                 Bounds b = c.bounds;
                 float enter = 0f, leave = 1f;
@@ -81,8 +81,9 @@ namespace UnityEngine
         // objects of each pair that starts to overlap, where one box is a trigger and one has a body.
         internal static void Step()
         {
-            List<Collider2D> colliders = Colliders();
-            foreach (Rigidbody2D body in Engine.Active().Select(g => g.rigidbody2D).Where(r => r != null).ToList())
+            List<GameObject> active = Engine.Active();
+            List<Collider2D> colliders = Colliders(active);
+            foreach (Rigidbody2D body in active.Select(g => g.rigidbody2D).Where(r => r != null))
             {
                 body.velocity += new Vector2(0f, -9.81f * body.gravityScale * Time.fixedDeltaTime);
                 body.transform.position += (Vector3)(body.velocity * Time.fixedDeltaTime);
