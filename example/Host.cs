@@ -113,6 +113,8 @@ public class Host
             Engine.Step(held);
     }
 
+    public static string Hud(GameObject text) => text.GetComponent<TextMesh>().text;
+
     public int Type(int x, int y) => board.blocks[y * 6 + x].GetComponent<TileType>().type;
 
     public string Screen()
@@ -121,7 +123,7 @@ public class Host
         screen.AppendLine($"slide {board.ctrlState}  cursor {board.heroPosTile}  time bar {board.timeBar.transform.localScale.x:F1}");
         for (int y = 0; y < 6; y++)
             screen.AppendLine(string.Concat(Enumerable.Range(0, 6).Select(x => $"{Type(x, y),3}")));
-        screen.AppendLine($"hero {hero.transform.position} {hero.state}  hp {hero.hpText.GetComponent<TextMesh>().text}  pow {hero.powText.GetComponent<TextMesh>().text}  spark {hero.sparkText.GetComponent<TextMesh>().text}  kills {hero.killText.GetComponent<TextMesh>().text}");
+        screen.AppendLine($"hero {hero.transform.position} {hero.state}  hp {Hud(hero.hpText)}  pow {Hud(hero.powText)}  spark {Hud(hero.sparkText)}  kills {Hud(hero.killText)}");
         foreach (enemyCtrl e in Engine.Active().Select(g => g.GetComponent<enemyCtrl>()).Where(e => e != null))
             screen.AppendLine($"enemy hp {e.hp}");
         Vector3[] vertices = wave.GetComponent<MeshFilter>().mesh.vertices;

@@ -11,8 +11,6 @@ public class HeroTests
         return host;
     }
 
-    static string Hud(GameObject text) => text.GetComponent<TextMesh>().text;
-
     [Fact]
     public void HeroWalksTurnsJumpsAndLandsOnTheTopRow()
     {
@@ -33,7 +31,7 @@ public class HeroTests
         host.Run("-", 120);
         Assert.Equal("idle", host.hero.state);
         Assert.Equal(2.25f, hero.position.y, 2);
-        Assert.Equal(new[] { "2", "1", "20", "0" }, new[] { host.hero.hpText, host.hero.powText, host.hero.sparkText, host.hero.killText }.Select(Hud));
+        Assert.Equal(new[] { "2", "1", "20", "0" }, new[] { host.hero.hpText, host.hero.powText, host.hero.sparkText, host.hero.killText }.Select(Host.Hud));
     }
 
     [Fact]
@@ -112,7 +110,7 @@ public class HeroTests
         GameObject[] board = host.board.blocks;
         host.hero.transform.position = host.enemy.transform.position;
         host.Run("-", 2);
-        Assert.Equal("1", Hud(host.hero.hpText));
+        Assert.Equal("1", Host.Hud(host.hero.hpText));
         host.hero.transform.position = new Vector3(6f, 2.25f, 0f);
         host.Run("-", 2);
         Assert.Same(board, host.board.blocks);
