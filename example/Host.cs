@@ -15,9 +15,9 @@ public class Host
     // Amounts of hp, pow and spark that the pickup of each tile type gives.
     static readonly int[,] amounts = { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 5 }, { 1, 1, 0 }, { 0, 0, 10 } };
 
-    public Host(int seed)
+    public Host(int seed, float frameTime = 0.02f)
     {
-        Engine.Reset(seed);
+        Engine.Reset(seed, frameTime);
         prototype = new GameObject("Prototype");
         pickups = Enumerable.Range(0, 5).Select(type =>
         {
@@ -123,7 +123,7 @@ public class Host
         screen.AppendLine($"slide {board.ctrlState}  cursor {board.heroPosTile}  time bar {board.timeBar.transform.localScale.x:F1}");
         for (int y = 0; y < 6; y++)
             screen.AppendLine(string.Concat(Enumerable.Range(0, 6).Select(x => $"{Type(x, y),3}")));
-        screen.AppendLine($"hero {hero.transform.position} {hero.state}  hp {Hud(hero.hpText)}  pow {Hud(hero.powText)}  spark {Hud(hero.sparkText)}  kills {Hud(hero.killText)}");
+        screen.AppendLine($"hero {hero.transform.position} {hero.state} facing {(hero.left ? "left" : "right")} {(hero.ani.GetBool("Walk") ? "walking" : "standing")}  hp {Hud(hero.hpText)}  pow {Hud(hero.powText)}  spark {Hud(hero.sparkText)}  kills {Hud(hero.killText)}");
         foreach (enemyCtrl e in Engine.Active().Select(g => g.GetComponent<enemyCtrl>()).Where(e => e != null))
             screen.AppendLine($"enemy hp {e.hp}");
         Vector3[] vertices = wave.GetComponent<MeshFilter>().mesh.vertices;

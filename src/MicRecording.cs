@@ -5,6 +5,7 @@ using UnityEngine;
 public class MicRecording : MonoBehaviour
 {
     AudioSource aud;
+    string deviceName;
     // Use this for initialization
     IEnumerator Start()
     {
@@ -14,15 +15,18 @@ public class MicRecording : MonoBehaviour
         if (Application.HasUserAuthorization(
                 UserAuthorization.Microphone))
         {
-            string deviceName = string.Empty;
+            deviceName = string.Empty;
             aud = GetComponent<AudioSource>();
             if (Microphone.devices.GetLength(0) > 0)
             {
                 deviceName = Microphone.devices[0];
                 Debug.Log(deviceName);
                 // Only the first listed device is used. The clip loops over a 10-second buffer at
-                // 44100 Hz, so recording never stops on its own.
+                // 44100 Hz, so recording never stops on its own: OnDestroy ends it. Playing waits
+                // until the microphone has written, so the play head stays behind the write head.
                 aud.clip = Microphone.Start(deviceName, true, 10, 44100);
+                while (Microphone.GetPosition(deviceName) <= 0)
+                    yield return null;
                 aud.Play();
             }
             else
@@ -45,6 +49,11 @@ public class MicRecording : MonoBehaviour
     void FixedUpdate()
     {
 
+    }
+
+    void OnDestroy()
+    {
+        Microphone.End(deviceName);
     }
 
 

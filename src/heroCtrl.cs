@@ -24,6 +24,10 @@ public class heroCtrl : MonoBehaviour {
 	
 	public bool left;
 	
+	// The attack key went down in a frame since the last physics step. Each branch that takes a press
+	// leaves for a state that reads no press, so the same press is not taken twice.
+	bool atkDown;
+	
 	public GameObject blockMgr;
 	public Vector3 tileOrigin = new Vector3(-2f, 3.5f, 0.0f);
 	
@@ -50,7 +54,9 @@ public class heroCtrl : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		
+		// A key press lasts one frame, and a frame can pass with no physics step: keep it for the next one.
+		if(Input.GetKeyDown(KeyCode.E))
+			atkDown = true;
 	}
 	
 	
@@ -96,7 +102,7 @@ public class heroCtrl : MonoBehaviour {
 					
 					ani.SetBool("Walk", true);
 				}
-				else if(Input.GetKeyDown(KeyCode.E))
+				else if(Input.GetKeyDown(KeyCode.E) || atkDown)
 				{
 					ani.SetBool("ToATK", true);
 					
@@ -157,6 +163,7 @@ public class heroCtrl : MonoBehaviour {
 				if(hit){
 					state = "idle";
 					rigidbody2D.velocity = new Vector2(0f, 0f);
+					ani.SetBool("Walk", false);
 					break;
 				}
 
@@ -171,7 +178,7 @@ public class heroCtrl : MonoBehaviour {
 				{
 					rigidbody2D.AddForce(new Vector2(7f, 0f));
 				}
-				if(Input.GetKeyDown(KeyCode.E))
+				if(Input.GetKeyDown(KeyCode.E) || atkDown)
 				{
 					ani.SetBool("ToATK", true);
 					
@@ -224,10 +231,18 @@ public class heroCtrl : MonoBehaviour {
 				else if(Input.GetKey(KeyCode.A))
 				{
 					transform.position += new Vector3(-5 * Time.fixedDeltaTime, 0, 0);
+					
+					transform.localScale = new Vector3(-0.5f, 0.5f, 1.0f);
+					
+					left = true;
 				}
 				else if(Input.GetKey(KeyCode.D))
 				{
 					transform.position += new Vector3(5 * Time.fixedDeltaTime, 0, 0);
+					
+					transform.localScale = new Vector3(0.5f, 0.5f, 1.0f);
+					
+					left = false;
 				}
 				else if(Input.GetKey(KeyCode.E))
 				{
@@ -280,6 +295,7 @@ public class heroCtrl : MonoBehaviour {
 				if(hit2){
 					state = "idle";
 					rigidbody2D.velocity = new Vector2(0f, 0f);
+					ani.SetBool("Walk", false);
 					break;
 				}
 			
@@ -300,6 +316,7 @@ public class heroCtrl : MonoBehaviour {
 			default:
 			break;
 		}
+		atkDown = false;
 		
 		
 		
@@ -397,6 +414,7 @@ public class heroCtrl : MonoBehaviour {
 	// experimental restart
 	void resetGame()
 	{
+		curHp = maxHp;
 		resetTiles();
 	}
 	

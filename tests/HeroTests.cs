@@ -23,6 +23,8 @@ public class HeroTests
         host.Run("A", 10);
         Assert.Equal(1f, hero.position.x, 3);
         Assert.Equal(-0.5f, hero.localScale.x);
+        host.Run("D", 10);
+        Assert.Equal((0.5f, false), (hero.localScale.x, host.hero.left));
         host.Run("W", 1);
         Assert.Equal("jump", host.hero.state);
         host.hero.rigidbody2D.velocity = new Vector2(0f, 30f);
@@ -30,6 +32,7 @@ public class HeroTests
         Assert.True(host.hero.rigidbody2D.velocity.y <= 8f);
         host.Run("-", 120);
         Assert.Equal("idle", host.hero.state);
+        Assert.False(host.hero.ani.GetBool("Walk"));
         Assert.Equal(2.25f, hero.position.y, 2);
         Assert.Equal(new[] { "2", "1", "20", "0" }, new[] { host.hero.hpText, host.hero.powText, host.hero.sparkText, host.hero.killText }.Select(Host.Hud));
     }
@@ -77,6 +80,13 @@ public class HeroTests
         host.Run("E", 1);
         Assert.Equal(0, pool.childCount);
         Assert.Equal(0, host.hero.shoot);
+
+        // Frames shorter than the physics step: the press falls in a frame with no step.
+        host = new Host(1, 0.01f);
+        host.Run("-", 1);
+        host.Run("E", 1);
+        host.Run("-", 1);
+        Assert.Equal(19, host.hero.shoot);
     }
 
     [Fact]
@@ -116,7 +126,7 @@ public class HeroTests
         Assert.Same(board, host.board.blocks);
         host.hero.transform.position = host.enemy.transform.position;
         host.Run("-", 2);
-        Assert.Equal(0, host.hero.curHp);
+        Assert.Equal(host.hero.maxHp, host.hero.curHp);
         Assert.NotSame(board, host.board.blocks);
     }
 

@@ -20,6 +20,15 @@ namespace UnityEngine
 
         public static string[] devices => string.IsNullOrEmpty(Setting) ? new string[0] : new[] { Setting };
 
+        // The one device's recording, and when it began; null while it is not recording.
+        static AudioClip recording;
+        static float recordedFrom;
+
+        // The sample that the recording writes next.
+        public static int GetPosition(string deviceName) => recording == null ? 0 : (int)((Time.time - recordedFrom) * recording.frequency) % recording.samples;
+
+        public static void End(string deviceName) => recording = null;
+
         // A clip of lengthSec x frequency samples of the device's first channel, repeated.
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
@@ -36,7 +45,8 @@ namespace UnityEngine
                 var clip = new AudioClip { frequency = frequency, data = new float[lengthSec * frequency] };
                 for (int i = 0; i < clip.data.Length; i++)
                     clip.data[i] = System.BitConverter.ToInt16(wav, at + 8 + i % count * 2 * channels) / 32768f;
-                return clip;
+                recordedFrom = Time.time;
+                return recording = clip;
             }
             throw new InvalidDataException(deviceName + " holds no data chunk");
         }

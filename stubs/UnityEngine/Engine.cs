@@ -20,8 +20,8 @@ namespace UnityEngine
             public float until;
         }
 
-        // A fresh, empty scene at time 0, with Random seeded.
-        public static void Reset(int seed)
+        // A fresh, empty scene at time 0, with Random seeded and frames of frameTime seconds.
+        public static void Reset(int seed, float frameTime = 0.02f)
         {
             roots.Clear();
             doomed.Clear();
@@ -29,26 +29,44 @@ namespace UnityEngine
             Physics2D.touching.Clear();
             Input.held.Clear();
             Time.frame = 0;
+            Time.frameTime = frameTime;
+            Time.step = -1;
+            Microphone.End(null);
             Random.InitState(seed);
         }
 
-        // One frame, one fixed step, with these keys held.
+        // One frame with these keys held. Fixed steps first catch up with the frame's time: one a frame
+        // when frames last a fixed step, none in some frames when they are shorter.
         public static void Step(params KeyCode[] keys)
         {
             Input.down = new HashSet<KeyCode>(keys.Except(Input.held));
             Input.held = new HashSet<KeyCode>(keys);
-            foreach (MonoBehaviour b in Started())
-                Call(b, "FixedUpdate");
-            Physics2D.Step();
+            while ((Time.step + 1) * Time.fixedDeltaTime <= Time.time + 1e-4f)
+            {
+                Time.step++;
+                foreach (MonoBehaviour b in Started())
+                    Call(b, "FixedUpdate");
+                Physics2D.Step();
+            }
             foreach (MonoBehaviour b in Started())
                 Call(b, "Update");
             foreach (Routine r in routines.ToList())
                 if (r.frame < Time.frame && Time.time >= r.until && !(r.body.Current is AsyncOperation op && !op.isDone) && !Advance(r))
                     routines.Remove(r);
             foreach (GameObject g in doomed)
+            {
                 g.transform.Siblings.Remove(g.transform);
+                Destroyed(g.transform);
+            }
             doomed.Clear();
             Time.frame++;
+        }
+
+        static void Destroyed(Transform t)
+        {
+            Send(t.gameObject, "OnDestroy");
+            foreach (Transform child in t.children)
+                Destroyed(child);
         }
 
         // The active objects of the scene: an inactive one hides its children too.
@@ -128,10 +146,12 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static int frame;
+        internal static int frame, step;
+        internal static float frameTime;
         public static float fixedDeltaTime => 0.02f;
-        public static float time => frame * fixedDeltaTime;
-        public static float fixedTime => time;
+        public static float time => frame * frameTime;
+        // When the latest fixed step began.
+        public static float fixedTime => step * fixedDeltaTime;
     }
 
     public enum KeyCode { UpArrow, DownArrow, LeftArrow, RightArrow, W, A, D, E }

@@ -145,6 +145,8 @@ namespace UnityEngine
             bools[name] = value;
         }
 
+        public bool GetBool(string name) => bools.GetValueOrDefault(name);
+
         public bool IsInTransition(int layerIndex) => Time.time < transitionEnd;
     }
 
