@@ -15,7 +15,7 @@ public class Host
     // Amounts of hp, pow and spark that the pickup of each tile type gives.
     static readonly int[,] amounts = { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 5 }, { 1, 1, 0 }, { 0, 0, 10 } };
 
-    public Host(int seed, float frameTime = 0.02f)
+    public Host(int seed, float? frameTime = null)
     {
         Engine.Reset(seed, frameTime);
         prototype = new GameObject("Prototype");

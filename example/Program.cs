@@ -1,6 +1,7 @@
-// Plays the host: `dotnet run --project example [seed] [frame seconds]`, then one command a line, the keys held and a
-// number of frames, e.g. "RightArrow 1", "D+W 10" or "- 200". The screen is printed after each.
-var host = new Host(args.Length > 0 ? int.Parse(args[0]) : 0, args.Length > 1 ? float.Parse(args[1], System.Globalization.CultureInfo.InvariantCulture) : 0.02f);
+// Plays the host: `dotnet run --project example [seed] [frame seconds]`, then one command a line, the
+// keys held and a number of frames, e.g. "RightArrow 1", "D+W 10" or "- 200". The screen is printed
+// after each.
+var host = new Host(args.Length > 0 ? int.Parse(args[0]) : 0, args.Length > 1 ? float.Parse(args[1], System.Globalization.CultureInfo.InvariantCulture) : null);
 string line;
 while ((line = System.Console.ReadLine()) != null)
 {

@@ -20,8 +20,9 @@ namespace UnityEngine
             public float until;
         }
 
-        // A fresh, empty scene at time 0, with Random seeded and frames of frameTime seconds.
-        public static void Reset(int seed, float frameTime = 0.02f)
+        // A fresh, empty scene at time 0, with Random seeded and frames of frameTime seconds, by
+        // default one fixed step.
+        public static void Reset(int seed, float? frameTime = null)
         {
             roots.Clear();
             doomed.Clear();
@@ -29,7 +30,7 @@ namespace UnityEngine
             Physics2D.touching.Clear();
             Input.held.Clear();
             Time.frame = 0;
-            Time.frameTime = frameTime;
+            Time.frameTime = frameTime ?? Time.fixedDeltaTime;
             Time.step = -1;
             Microphone.End(null);
             Random.InitState(seed);
