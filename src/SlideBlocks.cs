@@ -32,9 +32,9 @@ public class SlideBlocks : MonoBehaviour {
     public class TilesToExchange{
         public Vector2 to;
         public Vector2 from;
-        public TilesToExchange(Vector2 a, Vector2 b){
-            this.to = a;
-            this.from = b;
+        public TilesToExchange(Vector2 to, Vector2 from){
+            this.to = to;
+            this.from = from;
         }
     }
     public List<TilesToExchange> exchangeQueue;
@@ -94,8 +94,8 @@ public class SlideBlocks : MonoBehaviour {
     }
 
     void FixedUpdate(){
-        int posPosX = (int)heroPosTile.x;
-        int posPosY = (int)heroPosTile.y;
+        int heroTileX = (int)heroPosTile.x;
+        int heroTileY = (int)heroPosTile.y;
         Vector3 timeBarSz = timeBar.transform.localScale;
         switch(ctrlState){
             case "idle":
@@ -104,38 +104,38 @@ public class SlideBlocks : MonoBehaviour {
                 timeBarSz.x = 24.0f;
                 timeBar.transform.localScale = timeBarSz;
                 if (Input.GetKey(KeyCode.UpArrow)){
-                    int toTilePosX = posPosX;
-                    int toTilePosY = posPosY - 1;
+                    int toTilePosX = heroTileX;
+                    int toTilePosY = heroTileY - 1;
                     // A move off the board is ignored and the state stays idle.
                     if (toTilePosY > -1){
-                        exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                        exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                         slideEndTime = Time.fixedTime;
                         ctrlState = "sliding";
                     }
                 }
                 else if (Input.GetKey(KeyCode.DownArrow)){
-                    int toTilePosX = posPosX;
-                    int toTilePosY = posPosY + 1;
+                    int toTilePosX = heroTileX;
+                    int toTilePosY = heroTileY + 1;
                     if (toTilePosY < 6){
-                        exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                        exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                         slideEndTime = Time.fixedTime;
                         ctrlState = "sliding";
                     }
                 }
                 else if (Input.GetKey(KeyCode.LeftArrow)){
-                    int toTilePosX = posPosX - 1;
-                    int toTilePosY = posPosY;
+                    int toTilePosX = heroTileX - 1;
+                    int toTilePosY = heroTileY;
                     if (toTilePosX > -1){
-                        exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                        exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                         slideEndTime = Time.fixedTime;
                         ctrlState = "sliding";
                     }
                 }
                 else if (Input.GetKey(KeyCode.RightArrow)){
-                    int toTilePosX = posPosX + 1;
-                    int toTilePosY = posPosY;
+                    int toTilePosX = heroTileX + 1;
+                    int toTilePosY = heroTileY;
                     if (toTilePosX < 6){
-                        exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                        exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                         slideEndTime = Time.fixedTime;
                         ctrlState = "sliding";
                     }
@@ -157,41 +157,41 @@ public class SlideBlocks : MonoBehaviour {
                         break;
                     }
                     if (Input.GetKey(KeyCode.UpArrow)){
-                        int toTilePosX = posPosX;
-                        int toTilePosY = posPosY - 1;
+                        int toTilePosX = heroTileX;
+                        int toTilePosY = heroTileY - 1;
                         // A key pressed at the board edge still refreshes slideEndTime and keeps
                         // sliding, even though nothing is queued.
                         slideEndTime = Time.fixedTime;
                         ctrlState = "sliding";
                         if (toTilePosY > -1){
-                            exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                            exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                         }
                     }
                     else if (Input.GetKey(KeyCode.DownArrow)){
-                        int toTilePosX = posPosX;
-                        int toTilePosY = posPosY + 1;
+                        int toTilePosX = heroTileX;
+                        int toTilePosY = heroTileY + 1;
                         slideEndTime = Time.fixedTime;
                         ctrlState = "sliding";
                         if (toTilePosY < 6){
-                            exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                            exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                         }
                     }
                     else if (Input.GetKey(KeyCode.LeftArrow)){
-                        int toTilePosX = posPosX - 1;
-                        int toTilePosY = posPosY;
+                        int toTilePosX = heroTileX - 1;
+                        int toTilePosY = heroTileY;
                         slideEndTime = Time.fixedTime;
                         ctrlState = "sliding";
                         if (toTilePosX > -1){
-                            exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                            exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                         }
                     }
                     else if (Input.GetKey(KeyCode.RightArrow)){
-                        int toTilePosX = posPosX + 1;
-                        int toTilePosY = posPosY;
+                        int toTilePosX = heroTileX + 1;
+                        int toTilePosY = heroTileY;
                         slideEndTime = Time.fixedTime;
                         ctrlState = "sliding";
                         if (toTilePosX < 6){
-                            exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                            exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                         }
                     }
                     else{
@@ -216,39 +216,39 @@ public class SlideBlocks : MonoBehaviour {
                 }
                 // Pressing again within the window resumes sliding without resetting curSlideTime.
                 if (Input.GetKey(KeyCode.UpArrow)){
-                    int toTilePosX = posPosX;
-                    int toTilePosY = posPosY - 1;
+                    int toTilePosX = heroTileX;
+                    int toTilePosY = heroTileY - 1;
                     slideEndTime = Time.fixedTime;
                     ctrlState = "sliding";
                     if (toTilePosY > -1){
-                        exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                        exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                     }
                 }
                 else if (Input.GetKey(KeyCode.DownArrow)){
-                    int toTilePosX = posPosX;
-                    int toTilePosY = posPosY + 1;
+                    int toTilePosX = heroTileX;
+                    int toTilePosY = heroTileY + 1;
                     slideEndTime = Time.fixedTime;
                     ctrlState = "sliding";
                     if (toTilePosY < 6){
-                        exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                        exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                     }
                 }
                 else if (Input.GetKey(KeyCode.LeftArrow)){
-                    int toTilePosX = posPosX - 1;
-                    int toTilePosY = posPosY;
+                    int toTilePosX = heroTileX - 1;
+                    int toTilePosY = heroTileY;
                     slideEndTime = Time.fixedTime;
                     ctrlState = "sliding";
                     if (toTilePosX > -1){
-                        exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                        exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                     }
                 }
                 else if (Input.GetKey(KeyCode.RightArrow)){
-                    int toTilePosX = posPosX + 1;
-                    int toTilePosY = posPosY;
+                    int toTilePosX = heroTileX + 1;
+                    int toTilePosY = heroTileY;
                     slideEndTime = Time.fixedTime;
                     ctrlState = "sliding";
                     if (toTilePosX < 6){
-                        exchangeQueue.Add(new TilesToExchange(new Vector2(posPosX, posPosY), new Vector2(toTilePosX, toTilePosY)));
+                        exchangeQueue.Add(new TilesToExchange(new Vector2(heroTileX, heroTileY), new Vector2(toTilePosX, toTilePosY)));
                     }
                 }
                 break;
