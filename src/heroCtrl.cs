@@ -339,10 +339,10 @@ public class heroCtrl : MonoBehaviour {
 			int posy = (int)tilePos.y;
 			Debug.Log(posx.ToString()+ " " + posy.ToString());
 			// Blocks are stored six per row, so the example tile is index 2*6+2 = 14.
-			GameObject totBlock = sb.blocks[(int)tilePos.y*6 + (int)tilePos.x];
+			GameObject heroBlock = sb.blocks[posy*6 + posx];
 			
 			// Parenting to the tile makes the hero ride along when that tile slides.
-			transform.parent = totBlock.transform;
+			transform.parent = heroBlock.transform;
 		}
 		
 		
